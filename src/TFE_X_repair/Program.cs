@@ -50,8 +50,8 @@ namespace TFE_X_repair
                 ModuleName += ".tfm";
                 if (File.Exists(ModuleName))
                 {
-                    FastZip CleanUp = new FastZip();
-                    CleanUp.ExtractZip(ModuleName, Path.GetDirectoryName(Application.ExecutablePath), FastZip.Overwrite.Always, null, "temple.dll", "", true);
+                    FastZip Unzipper = new FastZip();
+                    Unzipper.ExtractZip(ModuleName, Path.GetDirectoryName(Application.ExecutablePath), FastZip.Overwrite.Always, null, "temple.dll", "", true);
                     if (!File.Exists("temple.dll") && File.Exists("tfe-x.tfd"))
                     {
                         File.Copy("tfe-x.tfd", "temple.dll", true);
